@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Configuration ;
-using SmsService ;
+using RaldaBex.SmsService ;
 
 
 namespace RaldaBex

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Web;
 using System.Web.SessionState;
-using SmsService;
+using RaldaBex.SmsService;
 
 namespace RaldaBex
 {

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 
 
-namespace SmsService
+namespace RaldaBex.SmsService
 {
 
 /// <summary>

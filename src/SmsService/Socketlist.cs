@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Web;                     
 
-namespace SmsService
+namespace RaldaBex.SmsService
 {
 	/// <summary>
 	/// SocketList 的摘要说明。

@@ -1,0 +1,1 @@
+<%@ Application Inherits="RaldaBex.Global" Language="C#" %>
