@@ -208,7 +208,7 @@ namespace RaldaBex.SmsService
                 {
 				    LogingPath=System.Configuration.ConfigurationSettings.AppSettings["LogingPath"].ToString();
                 }
-				logpath=LogingPath+"\\"+System.DateTime.Now.ToShortDateString()+".log";
+				logpath=System.IO.Path.Combine(LogingPath,System.DateTime.Now.ToString("yyyy-MM-dd")+".log");
 			
 				System.Web.HttpContext.Current.Application.Lock();
 				sw = new StreamWriter(logpath, true);
