@@ -579,7 +579,7 @@ namespace RaldaBex
             }
 
             int ret, sock;
-            int iMobiCount = pszMsg.Split(new char[] { ',' }).Length;
+            int iMobiCount = pszMobis.Split(new char[] { ',' }).Length;
             try
             {
                 sock = Connect(userId, password);
