@@ -37,12 +37,8 @@ static char *exchange(int fd, int n, const char **fields, size_t *len)
 	char *req = malloc(total + 24), *p;
 	int head = sprintf(req, "%zu\n", total - 1);
 	p = req + head;
-	for (int i = 0; i < n; i++) {
-		size_t l = strlen(fields[i] ? fields[i] : "");
-		memcpy(p, fields[i] ? fields[i] : "", l);
-		p += l;
-		*p++ = 0;
-	}
+	for (int i = 0; i < n; i++)
+		p = stpcpy(p, fields[i] ? fields[i] : "") + 1;
 	size_t left = head + total - 1;
 	for (p = req; left > 0;) {
 		ssize_t k = send(fd, p, left, MSG_NOSIGNAL);
@@ -77,7 +73,7 @@ static char *exchange(int fd, int n, const char **fields, size_t *len)
 	return ans;
 }
 
-/* Sends one request on a connection; the answer's fields after the code are left in *fields. */
+/* Sends one request on a connection and returns the answer's code; *ans holds the whole answer. */
 static int call(int sock, int n, const char **req, char **ans, size_t *len)
 {
 	pthread_mutex_lock(&lock);
