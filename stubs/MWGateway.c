@@ -245,7 +245,7 @@ static int fetch(int sock, const char *queue, char *buf, char sep)
 	char *ans, *p = buf;
 	size_t len, pos = 0;
 	int ret = call(sock, 2, req, &ans, &len);
-	for (int n = 0; ret > 0 && n < ret && (rec = field(ans, len, &pos)) != NULL; n++) {
+	for (int n = 0; n < ret && (rec = field(ans, len, &pos)) != NULL; n++) {
 		if (!sep)
 			copy(buf + n * RECLEN, rec, RECLEN);
 		else if ((size_t)(p - buf) + strlen(rec) + 2 < EXLEN) {

@@ -17,7 +17,7 @@ namespace RaldaBex.Tests
     static class Service
     {
         public const string Mobile = "13912345678";
-        static readonly XNamespace Ns = "http://tempuri.org/";
+        public static readonly XNamespace Ns = "http://tempuri.org/";
         static readonly HttpClient Http = Client(IPAddress.Loopback);
 
         /// <summary>An HTTP client whose requests leave from the given local address.</summary>

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Xml.Linq;
 using Xunit;
 using static RaldaBex.Tests.Service;
 
@@ -9,7 +8,6 @@ namespace RaldaBex.Tests
     public class SmsgateTests
     {
         const string Gate = "Smsgate.asmx", Uid = "13800000002", Pwd = "222222";
-        static readonly XNamespace Ns = "http://tempuri.org/";
 
         static string Send() => Text(Gate, "SendSms", "UserId", Uid, "Pwd", Pwd, "Phones", Mobile, "Msg", "hi", "SendTime", "", "SubPort", "01");
 
