@@ -59,7 +59,7 @@ namespace RaldaBex
 		protected void Application_BeginRequest(Object sender, EventArgs e)
 		{
 			string Badip=(string)this.Application["BlackIp"];
-			if(Badip!=null && Badip.IndexOf(this.Request.UserHostAddress)>0)
+			if(Badip!=null && Badip.IndexOf(";"+this.Request.UserHostAddress+";")>=0)
 			{
 				this.Response.Write("IP被禁用，请与管理员联系");
 				Response.End();

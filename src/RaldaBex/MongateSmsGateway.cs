@@ -59,7 +59,9 @@ namespace RaldaBex
             {
                 return -1;
             }
+            Application.Lock();
             RaldaBex.SmsService.Record r = list.Search(uid, pwd);     //从在线列表中根据用户名密码查找
+            Application.UnLock();
             if (r != null)
             {
                 return r.sock; //在线，返回连接
@@ -79,8 +81,15 @@ namespace RaldaBex
                 if (sock > 0)
                 {
                     Application.Lock();
-                    list.Add(new RaldaBex.SmsService.Record(uid, pwd, sock));
+                    r = list.Search(uid, pwd);    //其间已登陆的连接留用，本次连接断开
+                    if (r == null)
+                        list.Add(new RaldaBex.SmsService.Record(uid, pwd, sock));
                     Application.UnLock();
+                    if (r != null)
+                    {
+                        SmsService.MWGateway.MongateDisconnect(sock);
+                        sock = r.sock;
+                    }
                 }
                 return sock;
             } 
@@ -106,20 +115,18 @@ namespace RaldaBex
                 RaldaBex.SmsService.MWGateway.WriteLog("MongateConnect返回：" + sock + " " + uid);
                 if (sock > 0)
                 {
+                    Application.Lock();
                     RaldaBex.SmsService.Record r = list.Search(uid, pwd);
                     if (r == null)
                     {
-                        Application.Lock();
                         list.Add(new RaldaBex.SmsService.Record(uid, pwd, sock));
-                        Application.UnLock();
                     }
                     else
                     {
                         SmsService.MWGateway.MongateDisconnect(r.sock);  //断开原有连接
-                        Application.Lock();
                         r.Update(sock);
-                        Application.UnLock();
                     }
+                    Application.UnLock();
                 }
             }
             catch (Exception e)
@@ -340,7 +347,7 @@ namespace RaldaBex
             int sock = Connect(userId, password);
             if (sock <= 0)
             {
-                return 0;
+                return -1;
             }
             int ret;
             try
@@ -585,7 +592,7 @@ namespace RaldaBex
                 sock = Connect(userId, password);
                 if (sock <= 0)
                 {
-                    return 0;
+                    return -1;
                 }
                 ret = SmsService.MWGateway.MongateVasSendSms(sock, pszFeeCode, pszServiceNo, pszOperCode, pszMatchNo, pszMobis, pszMsg, iMobiCount);
                 if (ret <= -100 && ret >= -200)

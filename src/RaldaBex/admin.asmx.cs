@@ -97,20 +97,18 @@ namespace RaldaBex
 				MWGateway.WriteLog("MongateConnect返回："+sock+" "+uid);
 				if(sock>0)
 				{
+					this.Application.Lock();
 					Record r=list.Search(uid,pwd);
 					if(r==null)
 					{
-						this.Application.Lock();
 						list.Add(new Record(uid,pwd,sock));
-						this.Application.UnLock();
 					}
 					else
 					{
 						MWGateway.MongateDisconnect(r.sock);
-						this.Application.Lock();
 						r.Update(sock);
-						this.Application.UnLock();
 					}
+					this.Application.UnLock();
 				}
 				return sock;
 			}
@@ -125,6 +123,8 @@ namespace RaldaBex
 		public string Test(string parm1,string parm2)
 		{
 			String s=null;
+			if(Array.IndexOf(System.Configuration.ConfigurationSettings.AppSettings["AdminIp"].Split(";".ToCharArray()),this.Context.Request.UserHostAddress)<0)
+				return "无管理权限";
 			switch (parm1)
 			{
 				case "admin":
@@ -167,13 +167,17 @@ namespace RaldaBex
 					}
 					break;
 				case "addblicklist":
-					if(this.Application["BlackIp"].ToString().IndexOf(parm2)<1)
+					this.Application.Lock();
+					if(this.Application["BlackIp"].ToString().IndexOf(";"+parm2+";")<0)
 						this.Application["BlackIp"]=this.Application["BlackIp"]+parm2+";";
 					s=this.Application["BlackIp"].ToString();
+					this.Application.UnLock();
 					break;
 				case "removeblicklist":
-					this.Application["BlackIp"]=this.Application["BlackIp"].ToString().Replace(parm2+";","");
+					this.Application.Lock();
+					this.Application["BlackIp"]=this.Application["BlackIp"].ToString().Replace(";"+parm2+";",";");
 					s=this.Application["BlackIp"].ToString();
+					this.Application.UnLock();
 					break;
 			}
 			return (s);

@@ -53,7 +53,7 @@ namespace RaldaBex.SmsService
 		public static extern int MongateSendSms(int sock , String pszMobi , String pszMsg) ;
 			
 		[DllImport("MWGateway.dll", EntryPoint = "MongateGetSmsEx")]
-		public static extern int MongateGetSmsEx(int sock , String strMsg ) ; 
+		public static extern int MongateGetSmsEx(int sock , ref byte strMsg ) ; 
 
 		[DllImport("MWGateway.dll", EntryPoint = "MongateCsSendSms")]
 		public static extern int MongateCsSendSms(int sock , String pszMobis , String pszMsg,
@@ -84,7 +84,7 @@ namespace RaldaBex.SmsService
 		public static extern int MongateVasGetSms(int sock , ref byte strMsg ) ; 
 		
 		[DllImport("MWGateway.dll", EntryPoint = "MGhexChrTosrcStr")]
-		public static extern int MGhexChrTosrcStr( String srcMsg, String retMsg);
+		public static extern int MGhexChrTosrcStr( String srcMsg, ref byte retMsg);
 
 		[DllImport("MWGateway.dll", EntryPoint = "MongateCsSPSendSmsNew")]
 		public static extern int MongateCsSPSendSmsNew( int nSocket ,
@@ -211,11 +211,19 @@ namespace RaldaBex.SmsService
 				logpath=System.IO.Path.Combine(LogingPath,System.DateTime.Now.ToString("yyyy-MM-dd")+".log");
 			
 				System.Web.HttpContext.Current.Application.Lock();
-				sw = new StreamWriter(logpath, true);
-				sw.Write(System.Web.HttpContext.Current.Request.UserHostAddress+" "+System.DateTime.Now.ToString()+"\t");
-				sw.WriteLine(str);
-				sw.Close();
-				System.Web.HttpContext.Current.Application.UnLock();
+				try
+				{
+					using(sw = new StreamWriter(logpath, true))
+					{
+						sw.Write(System.Web.HttpContext.Current.Request.UserHostAddress+" "+System.DateTime.Now.ToString()+"\t");
+						sw.WriteLine(str);
+						sw.Close();
+					}
+				}
+				finally
+				{
+					System.Web.HttpContext.Current.Application.UnLock();
+				}
 			}
 			catch{}
 			

@@ -22,7 +22,7 @@ namespace RaldaBex.SmsService
 			this.uid=uid;
 			this.pwd=pwd;
 			this.sock=sock;
-			this.linktime=DateTime.Now.ToString("hh:mm:ss");
+			this.linktime=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             this.ip = System.Web.HttpContext.Current.Request.UserHostAddress;
 		}
 
@@ -34,19 +34,19 @@ namespace RaldaBex.SmsService
 
 		public void Update()
 		{
-			this.linktime=DateTime.Now.ToString("hh:mm:ss");
+			this.linktime=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 		}
 		public void Update(int sock)
 		{			
 			this.sock=sock;
-			this.linktime=DateTime.Now.ToString("hh:mm:ss");
+			this.linktime=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 		}
 		public void Update(string uid,string pwd,int sock)
 		{
 			this.uid=uid;
 			this.pwd=pwd;
 			this.sock=sock;
-			this.linktime=DateTime.Now.ToString("hh:mm:ss");
+			this.linktime=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 		}
 	}
 
@@ -73,14 +73,14 @@ namespace RaldaBex.SmsService
 		
 		public void Refresh(Record r)
 		{
-			r.linktime=DateTime.Now.ToString("hh:mm:ss");
+			r.linktime=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 		}
 
 		private string time;
 
 		public void ClearByTime(int cleartime)
 		{
-			this.time=DateTime.Now.AddMinutes(-cleartime).ToString("hh:mm:ss");
+			this.time=DateTime.Now.AddMinutes(-cleartime).ToString("yyyy-MM-dd HH:mm:ss");
 			CloseConn();
 		}
 
@@ -103,7 +103,7 @@ namespace RaldaBex.SmsService
 
 		public void Clear()
 		{
-			this.time=DateTime.Now.ToString("hh:mm:ss");
+			this.time=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 			CloseConn();
 			this.socket.Clear();
 			GC.Collect();
@@ -121,7 +121,7 @@ namespace RaldaBex.SmsService
 				{
 					MWGateway.MongateDisconnect(tempr.sock);
 					this.socket.RemoveAt(i);
-					break;
+					return true;
 				}
 				
 			}
@@ -141,7 +141,7 @@ namespace RaldaBex.SmsService
 				{
 					MWGateway.MongateDisconnect(tempr.sock);
 					this.socket.RemoveAt(i);
-					break;
+					return true;
 				}
 				
 			}

@@ -24,6 +24,9 @@ namespace RaldaBex.Tests
         {
             Assert.True(int.Parse(Text(Admin, "MongateConnect", "uid", "13800000003", "pwd", "333333")) > 0);
             Assert.Contains("13800000003|", Test("admin", "list"));
+            var other = Client(IPAddress.Parse("127.0.0.2"));
+            Assert.Contains("无管理权限", other.GetStringAsync("admin.asmx/Test?parm1=admin&parm2=clear").Result);
+            Assert.Contains("13800000003|", Test("admin", "list"));
             Assert.Equal("clear OK", Test("admin", "clear"));
             Assert.DoesNotContain("13800000003|", Test("admin", "list"));
         }

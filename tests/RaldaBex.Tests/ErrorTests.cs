@@ -14,6 +14,10 @@ namespace RaldaBex.Tests
             Assert.Equal("-1", Text(Gw, "MongateQueryBalance", "userId", "13800000004", "password", "bad"));
             Assert.Equal("登陆失败", Strings(Gw, "MongateCsSPSendSmsExEx", "userId", "13800000004", "password", "bad",
                 "pszMobis", Mobile, "pszMsg", "hi", "pszSubPort", "")[0]);
+            Assert.Equal("-1", Soap(Gw, "MongateCsSendSms", "userId", "13800000004", "password", "bad",
+                "pszMobis", Mobile, "pszMsg", "hi", "iMobiCount", "1", "pszSN", "").Part("MongateCsSendSmsResult"));
+            Assert.Equal("-1", Text(Gw, "MongateVasSendSms", "userId", "13800000004", "password", "bad", "pszFeeCode", "0",
+                "pszServiceNo", "1065", "pszOperCode", "x", "pszMatchNo", "1", "pszMobis", Mobile, "pszMsg", "hi"));
         }
 
         [Fact]
