@@ -84,12 +84,12 @@ namespace RaldaBex
                     r = list.Search(uid, pwd);    //其间已登陆的连接留用，本次连接断开
                     if (r == null)
                         list.Add(new RaldaBex.SmsService.Record(uid, pwd, sock));
-                    Application.UnLock();
-                    if (r != null)
+                    else
                     {
                         SmsService.MWGateway.MongateDisconnect(sock);
                         sock = r.sock;
                     }
+                    Application.UnLock();
                 }
                 return sock;
             } 

@@ -217,7 +217,6 @@ namespace RaldaBex.SmsService
 					{
 						sw.Write(System.Web.HttpContext.Current.Request.UserHostAddress+" "+System.DateTime.Now.ToString()+"\t");
 						sw.WriteLine(str);
-						sw.Close();
 					}
 				}
 				finally
