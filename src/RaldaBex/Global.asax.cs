@@ -32,7 +32,7 @@ namespace RaldaBex
 
 				this.Application.Add("LastSocketime",t_last);
 
-				this.Application.Add("SockList", SocketList.IntiList());
+				this.Application.Add("SockList", SocketList.InitList());
 				this.Application.Add("BlackIp",";");
 				string[] serverip=System.Configuration.ConfigurationSettings.AppSettings["SMSserverIp"].Split(";".ToCharArray());
 				this.Application.Add("Serverip",serverip[0]);

@@ -53,7 +53,7 @@ namespace RaldaBex.SmsService
 
 	public class SocketList
 	{
-		public static SocketList IntiList()
+		public static SocketList InitList()
 		{
 			SocketList sl=new SocketList();
 			sl.socket=new ArrayList();
