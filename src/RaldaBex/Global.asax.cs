@@ -44,7 +44,7 @@ namespace RaldaBex
 				}
 				catch
 				{
-					port=8018;
+					port=MWGateway.serverport;
 				}
 				this.Application.Add("Serverport",port);
 				time=Convert.ToInt32(System.Configuration.ConfigurationSettings.AppSettings["Overtime"].ToString());
@@ -68,7 +68,7 @@ namespace RaldaBex
 			try
 			{
 				t_last=(long)(this.Application["LastSocketime"]);
-				if(t_last<(DateTime.Now.Ticks-(long)time*1000*60*10000))
+				if(t_last<(DateTime.Now.Ticks-time*TimeSpan.TicksPerMinute))
 				{
 
 					list=(SocketList)(this.Application["SockList"]);
