@@ -1236,7 +1236,7 @@ namespace RaldaBex
 
             int sock;
             string strSql = null;
-            DbClass sqldll = null;
+            DbClass db = null;
             try
             {
                 sock=Connect(userId, password);
@@ -1264,14 +1264,14 @@ namespace RaldaBex
                     return str;
                 }
 
-                sqldll = new DbClass();
+                db = new DbClass();
                 if (DbClass.connstr == "")
                 {
                     str = new string[1];
                     str[0] = "数据库连接错误";
                     return str;
                 }
-                System.Data.DataView dv = sqldll.GetSqlView("select top 1000 report from tb_report_temp where Userid='" + userId.Replace("'", "''") + "' and " + strSql);
+                System.Data.DataView dv = db.GetSqlView("select top 1000 report from tb_report_temp where Userid='" + userId.Replace("'", "''") + "' and " + strSql);
                 if (dv == null)
                 {
                     str = new string[1];
